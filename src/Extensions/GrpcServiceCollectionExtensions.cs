@@ -19,7 +19,7 @@ public static class GrpcServiceCollectionExtensions
     /// <summary>
     /// Registers the interceptor when <c>services.AddGrpc()</c> was already configured elsewhere.
     /// </summary>
-    public static void UseCyvitixIncomingGrpcContext(this Grpc.AspNetCore.Server.GrpcServiceOptions options)
+    public static void UseCyvitixIncomingGrpcContext(this global::Grpc.AspNetCore.Server.GrpcServiceOptions options)
     {
         // For hosts that call AddGrpc themselves; calling both this and
         // AddCyvitixIncomingGrpcContext adds the interceptor twice.

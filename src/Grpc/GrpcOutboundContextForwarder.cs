@@ -1,6 +1,6 @@
 namespace CYVITIX.Service.Base.Grpc;
 
-using Grpc.Core;
+using global::Grpc.Core;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

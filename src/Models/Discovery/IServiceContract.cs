@@ -9,4 +9,8 @@ public interface IServiceContract
     string ServiceVersion { get; }
 
     string ServiceUrl { get; }
+
+    string SecurityKey { get; }
+
+    string GatewayUrl { get; }
 }

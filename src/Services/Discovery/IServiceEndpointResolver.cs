@@ -25,6 +25,9 @@ public sealed class ResolvedServiceEndpoint
 
 public interface IServiceEndpointResolver
 {
+    /// <summary>
+    /// Try pattern: read endpoint only when this returns true.
+    /// </summary>
     bool TryResolve(string serviceName, out ResolvedServiceEndpoint? endpoint);
 }
 
