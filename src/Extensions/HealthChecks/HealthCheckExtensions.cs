@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
 
 namespace CYVITIX.Service.Base.Extensions.HealthChecks;
@@ -22,6 +23,10 @@ public static class HealthCheckExtensions
 
     public static void AddStartupHealthChecks(this IServiceCollection services)
     {
+        // One instance serves as the hosted service that follows the lifetime events and as the
+        // StartupHealthCheck's source, so both see the same ServiceStatus.
+        services.TryAddSingleton<HostApplicationLifetimeEventsHostedService>();
+        services.AddHostedService(provider => provider.GetRequiredService<HostApplicationLifetimeEventsHostedService>());
         services.AddHealthChecks()
             .AddCheck<StartupHealthCheck>("Startup Check", HealthStatus.Unhealthy, new[] { Startup });
     }
