@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using CYVITIX.Service.Base.Models;
 using CYVITIX.Service.Base.Services.Context;
 using CYVITIX.Service.Base.Services.PlatformUsage;
@@ -87,7 +88,9 @@ public sealed class TrackPlatformUsageFilter : IAsyncActionFilter
             return;
         }
 
-        var statusCode = executed.HttpContext.Response.StatusCode;
+        // The action's result has not been written yet, so its own status code counts; the response's
+        // status stands in when the result carries none.
+        var statusCode = (executed.Result as IStatusCodeActionResult)?.StatusCode ?? executed.HttpContext.Response.StatusCode;
         // Only 2xx responses are recorded; for example 204 is counted, 302 and 404 are not.
         if (statusCode is < 200 or >= 300)
         {
