@@ -111,7 +111,7 @@ public sealed class ServiceEndpointResolver : IServiceEndpointResolver
     {
         var value = serviceName.Trim();
         if (value.StartsWith("CYVITIX.", StringComparison.OrdinalIgnoreCase))
-            value = value[4..];
+            value = value["CYVITIX.".Length..];
 
         var lastDot = value.LastIndexOf('.');
         // A trailing dot leaves the value unchanged: "orders." stays "orders.".
