@@ -3,6 +3,7 @@ using System.Text.Json;
 using CYVITIX.Service.Base.Converters;
 using CYVITIX.Service.Base.Models.SfSync;
 using CYVITIX.Service.Base.Services.Redis;
+using CYVITIX.Service.Base.Services.Server;
 using CYVITIX.Service.Base.Services.Telemetry;
 
 namespace CYVITIX.Service.Base.Tests;
@@ -19,6 +20,13 @@ public class SupportTests
         using var activity = new Activity("call").Start();
         new TelemetryProcessor().OnEnd(activity);
         Assert.Equal(System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "CYVITIX.Service", activity.GetTagItem("AssemblyName"));
+    }
+
+    [Fact]
+    public void GetApiVersion_gives_v1_for_an_assembly_without_a_file()
+    {
+        var inMemory = System.Reflection.Assembly.Load(File.ReadAllBytes(typeof(SupportTests).Assembly.Location));
+        Assert.Equal("v1", ServerUtils.GetApiVersion(inMemory));
     }
 
     [Fact]

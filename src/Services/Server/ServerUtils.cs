@@ -63,7 +63,7 @@ Server GC  : {7}
             var info = FileVersionInfo.GetVersionInfo(assembly?.Location ?? Assembly.GetCallingAssembly().Location);
             return $"v{info.ProductVersion ?? "1"}";
         }
-        catch (Exception ex) when (ex is NotSupportedException or FileNotFoundException)
+        catch (Exception ex) when (ex is NotSupportedException or FileNotFoundException or ArgumentException)
         {
             return "v1";
         }
