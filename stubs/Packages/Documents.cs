@@ -1,4 +1,4 @@
-// Stand-in for the document packages (cyvitix.documents, cyvitix.services.core), which no registry
+// Stand-in for the document packages whose namespaces the library imports, which no registry
 // here serves: only the types and members this library uses.
 namespace cyvitix.services.core.Documents
 {
