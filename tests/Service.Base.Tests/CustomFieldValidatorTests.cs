@@ -42,6 +42,8 @@ public class CustomFieldValidatorTests
             ("Score", "1234", "Score maximum length: 3"),
             ("Score", "12.34", "maximum decimal places: 1"),
             ("Colour", "Blue", "Colour value is invalid"),
+            ("Colour", "Re", "Colour value is invalid"),
+            ("Colour", "", "Colour value is invalid"),
         })
         {
             (valid, error) = Definition().Validate(Lead, new Dictionary<string, string> { [key] = value });

@@ -211,8 +211,9 @@ public static class CustomFieldValidator
             return (true, null);
         }
         
-        // Without a '.', the whole string is counted, including any sign, e.g. "-123" has length
-        // 4.
+        // A leading sign is no digit, so "-123" counts 3 like "123". Without a '.', the rest of
+        // the string is counted.
+        data = data.TrimStart('-', '+');
         var decimalIndex = data.IndexOf('.');
         if (decimalIndex == -1)
         {
@@ -270,10 +271,9 @@ public static class CustomFieldValidator
 
     private static (bool, ValidationError?) ValidatePickList(string typeName, CustomField customField, string data)
     {
-        // This is a substring match on each option's Value, so a part of an option passes, e.g.
-        // "Re" for "Red". An empty string is contained in every value, so it passes whenever the
-        // list has any entry.
-        if (customField.PickListValues.Any(plv => plv.Value.Contains(data)))
+        // The value must equal one option's Value exactly, so a part of an option such as "Re"
+        // for "Red", or an empty string, fails.
+        if (customField.PickListValues.Any(plv => plv.Value == data))
         {
             return (true, null);
         }
