@@ -40,7 +40,21 @@ public class DiscoveryTests
         public override async Task<IHealthCheckService> GetServiceAsync(CancellationToken cancellationToken = default) =>
             await GetServiceAsync(ServiceName, cancellationToken) ?? throw new ServiceNotAvailableException(ServiceName);
 
-        public Task<GrpcChannel?> ChannelAsync() => GetChannelAsync(ServiceName, default);
+        public Task<GrpcChannel?> ChannelAsync(CancellationToken cancellationToken = default) => GetChannelAsync(ServiceName, cancellationToken);
+    }
+
+    /// <summary>Holds the caller inside resolution until the test lets it go on.</summary>
+    private sealed class BlockingResolver : IServiceEndpointResolver
+    {
+        public readonly SemaphoreSlim Entered = new(0), Proceed = new(0);
+
+        public bool TryResolve(string serviceName, out ResolvedServiceEndpoint? endpoint)
+        {
+            Entered.Release();
+            Proceed.Wait();
+            endpoint = new ResolvedServiceEndpoint(serviceName, "https://127.0.0.1:5999", "https://127.0.0.1:5998");
+            return true;
+        }
     }
 
     /// <summary>The handler answers with what its own IRequestData holds.</summary>
@@ -104,6 +118,21 @@ public class DiscoveryTests
 
         await orders.StopAsync();
         await WaitForAsync(async () => await listener.ChannelAsync() is null);
+    }
+
+    [Fact]
+    public async Task A_cancelled_wait_for_a_channel_leaves_the_caller_that_resolves_it_alone()
+    {
+        var resolver = new BlockingResolver();
+        using var services = new ServiceCollection().AddLogging().AddSingleton<IServiceEndpointResolver>(resolver).BuildServiceProvider();
+        using var client = new HealthClient(services, new ConfigurationBuilder().Build(), "orders");
+        var resolving = Task.Run(() => client.ChannelAsync());
+        await resolver.Entered.WaitAsync();
+
+        var cancelled = client.ChannelAsync(new CancellationToken(true));
+        resolver.Proceed.Release();
+        Assert.Equal("127.0.0.1:5999", (await resolving)?.Target);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
     }
 
     [Fact]

@@ -77,10 +77,9 @@ public abstract class DiscoverableService<TService> : IDiscoverableService<TServ
     /// </summary>
     public async Task ServiceUpdateAsync(ServiceUpdate serviceUpdate)
     {
+        await _semaphore.WaitAsync().ConfigureAwait(false);
         try
         {
-            await _semaphore.WaitAsync().ConfigureAwait(false);
-
             if (grpcChannel is not null)
             {
                 grpcChannel.Dispose();
@@ -130,9 +129,10 @@ public abstract class DiscoverableService<TService> : IDiscoverableService<TServ
             return grpcChannel;
         }
 
+        // Taken before the try, so a cancelled wait throws to the caller and releases nothing.
+        await _semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            await _semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
             if (TryResolveEndpoint(serviceName, out var endpoint))
             {
                 return CreateGrpcChannel(new ServiceContract
