@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using ProtoBuf.Grpc.Server;
@@ -118,6 +119,34 @@ public class DiscoveryTests
 
         await orders.StopAsync();
         await WaitForAsync(async () => await listener.ChannelAsync() is null);
+    }
+
+    /// <summary>Counts its updates and unregisters itself on each.</summary>
+    private sealed class LeavingListener(DynamicReconfigureService reconfigure) : IServiceUpdateListener
+    {
+        public int Updates;
+
+        public string ServiceName => "orders";
+
+        public Task ServiceUpdateAsync(ServiceUpdate serviceUpdate)
+        {
+            Updates++;
+            reconfigure.UnRegisterServiceUpdateListeners(this);
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task A_listener_that_leaves_during_an_update_does_not_cost_the_others_theirs()
+    {
+        using var reconfigure = new DynamicReconfigureService(NullLogger<DynamicReconfigureService>.Instance);
+        var first = new LeavingListener(reconfigure);
+        var second = new LeavingListener(reconfigure);
+        reconfigure.RegisterServiceUpdateListeners(first);
+        reconfigure.RegisterServiceUpdateListeners(second);
+
+        await reconfigure.ServiceUpdateAsync(new ServiceUpdate { ServiceName = "orders" });
+        Assert.Equal((1, 1), (first.Updates, second.Updates));
     }
 
     [Fact]

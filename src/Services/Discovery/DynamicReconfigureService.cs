@@ -62,6 +62,8 @@ public class DynamicReconfigureService : IDynamicReconfigureService, IDisposable
                 PoolSize = redisConfiguration.PoolSize
             };
 
+            // A pool left by an earlier failed attempt is released before it is replaced.
+            connectionPoolManager?.Dispose();
             connectionPoolManager = new RedisConnectionPoolManager(configuration);
             redisClient = new RedisClient(connectionPoolManager, new SystemTextJsonSerializer(), configuration);
             redisDatabase = redisClient.GetDefaultDatabase();
@@ -85,13 +87,15 @@ public class DynamicReconfigureService : IDynamicReconfigureService, IDisposable
     /// </summary>
     public void RegisterServiceUpdateListeners(IServiceUpdateListener serviceUpdateListener)
     {
-        _serviceUpdateListeners.Add(serviceUpdateListener);
+        lock (_serviceUpdateListeners)
+            _serviceUpdateListeners.Add(serviceUpdateListener);
     }
 
     public void UnRegisterServiceUpdateListeners(IServiceUpdateListener serviceUpdateListener)
     {
         // Removes one occurrence only.
-        _serviceUpdateListeners.Remove(serviceUpdateListener);
+        lock (_serviceUpdateListeners)
+            _serviceUpdateListeners.Remove(serviceUpdateListener);
     }
 
     public async Task ServiceUpdateAsync(ServiceUpdate serviceUpdate)
@@ -101,8 +105,12 @@ public class DynamicReconfigureService : IDynamicReconfigureService, IDisposable
             try
             {
                 // Listeners are matched on ServiceName with case-sensitive equality and notified
-                // concurrently. If any throw, one exception is logged after all have finished.
-                await Task.WhenAll(_serviceUpdateListeners
+                // concurrently. If any throw, one exception is logged after all have finished. A
+                // copy taken under the lock is notified, so listeners may register or leave meanwhile.
+                IServiceUpdateListener[] listeners;
+                lock (_serviceUpdateListeners)
+                    listeners = _serviceUpdateListeners.ToArray();
+                await Task.WhenAll(listeners
                     .Where(l => l.ServiceName == serviceUpdate.ServiceName)
                     .Select(l => l.ServiceUpdateAsync(serviceUpdate)))
                     .ConfigureAwait(false);
