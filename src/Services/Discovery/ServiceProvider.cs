@@ -89,7 +89,8 @@ namespace CYVITIX.Service.Base.Services.Discovery
 
                 if (unregisterOnExit)
                 {
-                    _applicationLifetime.ApplicationStopping.Register(async () => await UnregisterServiceAsync().ConfigureAwait(false));
+                    // Waited for, so the host does not stop before the gateway has been told.
+                    _applicationLifetime.ApplicationStopping.Register(() => UnregisterServiceAsync().GetAwaiter().GetResult());
                 }
 
                 // Set once the callbacks are attached, not once the gateway call succeeds; a
