@@ -148,7 +148,7 @@ public class CallFlow
     public double RecentSentimentScore { get; set; }
 
     /// <summary>
-    /// Scratch space for try-action flow (workstream 13): stores SF currentContext overrides
+    /// Scratch space for try-action flow: stores SF currentContext overrides
     /// and template-mapping results from enrich-transcribe-step callbacks.
     /// Keys used: "sfPath", "sfQuery", "calleeMapping", "edgeFilters".
     /// </summary>

@@ -4,7 +4,7 @@ namespace CYVITIX.Service.Base.Models.Discovery;
 /// Configurable pattern-based resolver for pod service endpoints. Templates use
 /// <c>{slug}</c> which is resolved from the <c>X-Service-Slug</c> stamp (or, if
 /// no stamp is present, the <c>environment</c> query parameter) for service-to-service
-/// calls and the workstream 100 environment-URL resolver for browser-facing redirects.
+/// calls and the environment-URL resolver for browser-facing redirects.
 ///
 /// Bound from configuration key <c>ServiceDiscovery</c>:
 /// <code>

@@ -179,7 +179,7 @@ public class SFSyncPayload
     public string ExistingTaskRemoteId { get; set; } = string.Empty;
 
     // ==========================================
-    // MULTI-LEG CALL WORKSTREAM FIELDS
+    // MULTI-LEG CALL FIELDS
     // ==========================================
 
     /// <summary>
@@ -228,7 +228,7 @@ public class SFBookmarkPayload
     /// </summary>
     public string TranscriptionJson { get; set; } = string.Empty;
 
-    // --- Selected bookmark column fields (workstream 140) ---
+    // --- Selected bookmark column fields ---
 
     /// <summary>Salesforce record ID of the associated record (callee/customer). Maps to <c>ActionRefId__c</c>.</summary>
     public string ActionRefId { get; set; } = string.Empty;
