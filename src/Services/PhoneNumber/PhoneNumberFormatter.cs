@@ -48,7 +48,7 @@ public partial class PhoneNumberFormatter : IPhoneNumberFormatter
         }
 
         // Handle cases where users type double-0 then number
-        var digitsOnlyNumber = OnlyDigits.Replace(trimmedNumber, string.Empty);
+        var digitsOnlyNumber = NonDigit.Replace(trimmedNumber, string.Empty);
         // A bare "00" is left alone so an empty string is never parsed. For example, "0044 20 7946
         // 0000" becomes "+442079460000".
         if (digitsOnlyNumber.StartsWith("00", StringComparison.Ordinal) && digitsOnlyNumber.Length > 2)
@@ -112,8 +112,8 @@ public partial class PhoneNumberFormatter : IPhoneNumberFormatter
     }
 
     // Pre-computed regex patterns for better performance
-    private static readonly Regex DigitsOnly = DigitsOnlyRegex();
-    private static readonly Regex OnlyDigits = OnlyDigitsRegex();
+    private static readonly Regex NonDigitOrPlus = NonDigitOrPlusRegex();
+    private static readonly Regex NonDigit = NonDigitRegex();
     private static readonly Regex E164Pattern = E164PatternRegex();
     private static readonly Regex SipNumberPattern = SipNumberRegex();
 
@@ -132,7 +132,7 @@ public partial class PhoneNumberFormatter : IPhoneNumberFormatter
         const int MaxE164Length = 16; // including leading '+'
 
         // Remove all non-digit characters except leading '+'
-        var cleaned = DigitsOnly.Replace(phone.Trim(), "");
+        var cleaned = NonDigitOrPlus.Replace(phone.Trim(), "");
 
         // Handle leading '+'
         if (cleaned.StartsWith('+'))
@@ -218,7 +218,7 @@ public partial class PhoneNumberFormatter : IPhoneNumberFormatter
         if (string.IsNullOrWhiteSpace(phoneE164))
             return string.Empty;
 
-        var cleaned = OnlyDigits.Replace(phoneE164, "");
+        var cleaned = NonDigit.Replace(phoneE164, "");
 
         // US/Canada format: +1 (555) 123-4567
         if (cleaned.StartsWith('1') && cleaned.Length == 11)
@@ -236,11 +236,11 @@ public partial class PhoneNumberFormatter : IPhoneNumberFormatter
 
     // Source-generated regexes for number sanitization
     [GeneratedRegex(@"[^\d+]", RegexOptions.Compiled)]
-    private static partial Regex DigitsOnlyRegex();
+    private static partial Regex NonDigitOrPlusRegex();
 
     // Source-generated regex matching non-digit characters
     [GeneratedRegex(@"\D", RegexOptions.Compiled)]
-    private static partial Regex OnlyDigitsRegex();
+    private static partial Regex NonDigitRegex();
 
     // SIP-style phone uris like "sip:+15550100@sip.example"
     [GeneratedRegex(@"(?<=\:)(.*?)(?=\@)")]
