@@ -217,8 +217,7 @@ public static class CustomFieldValidator
         var decimalIndex = data.IndexOf('.');
         if (decimalIndex == -1)
         {
-            if (data.Length > customField.FieldLength
-                && (data.Length > customField.FieldLength))
+            if (data.Length > customField.FieldLength)
             {
                 return (false, new ValidationError
                 {

@@ -50,13 +50,11 @@ public class DynamicReconfigureService : IDynamicReconfigureService, IDisposable
             if (redisSetupCompleted)
                 return;
 
-            var serviceName = "DynamicReconfigureService";
-
             // Copies only the connection settings. The fixed Name keeps this pool apart from other
             // Redis clients.
             var configuration = new RedisConfiguration
             {
-                Name = serviceName,
+                Name = nameof(DynamicReconfigureService),
                 ConnectionString = redisConfiguration.ConnectionString,
                 Database = redisConfiguration.Database,
                 PoolSize = redisConfiguration.PoolSize

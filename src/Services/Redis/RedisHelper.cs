@@ -29,7 +29,7 @@ public static class RedisHelper
     /// Builds a standard Redis key from cache keys.
     /// </summary>
     public static string BuildKey(params string[] args) =>
-        $"{string.Join('.', args)}";
+        string.Join('.', args);
 
     /// <summary>
     /// Builds a tenant-scoped Redis key by combining tenant code, type name, and cache keys.
