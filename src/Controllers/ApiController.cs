@@ -23,9 +23,9 @@ namespace CYVITIX.Service.Base.Controllers;
 public abstract class ApiController : ControllerBase
 {
 
-    private readonly Microsoft.Extensions.Logging.ILogger _logger;
+    private readonly ILogger _logger;
 
-    public ApiController(Microsoft.Extensions.Logging.ILogger logger)
+    public ApiController(ILogger logger)
     {
         _logger = logger;
     }
@@ -173,7 +173,7 @@ public abstract class ApiController : ControllerBase
         {
             // Type patterns match in order. A more general response type placed above a more
             // specific one would capture it and change its status code.
-            case ServiceNotAvaliableResponse notAvaliable:
+            case ServiceNotAvaliableResponse:
                 _logger.LogWarning(actionName + ": Service Not Avaliable.");
                 return StatusCode(503, response);
 

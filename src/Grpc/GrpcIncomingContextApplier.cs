@@ -20,11 +20,11 @@ namespace CYVITIX.Service.Base.Grpc;
 public sealed class GrpcIncomingContextApplier : IGrpcIncomingContextApplier
 {
     private readonly IHttpContextAccessor _httpContextAccessor;
-    private readonly Microsoft.Extensions.Logging.ILogger<GrpcIncomingContextApplier> _logger;
+    private readonly ILogger<GrpcIncomingContextApplier> _logger;
 
     public GrpcIncomingContextApplier(
         IHttpContextAccessor httpContextAccessor,
-        Microsoft.Extensions.Logging.ILogger<GrpcIncomingContextApplier> logger)
+        ILogger<GrpcIncomingContextApplier> logger)
     {
         _httpContextAccessor = httpContextAccessor;
         _logger = logger;
@@ -100,7 +100,7 @@ public sealed class GrpcIncomingContextApplier : IGrpcIncomingContextApplier
     /// <see cref="CallContext.RequestHeaders"/>, and the legacy
     /// <see cref="CallContext.CallOptions"/><c>.Headers</c> surface. The first non-empty one wins.
     /// </summary>
-    internal static Metadata ResolveIncomingMetadata(ProtoBuf.Grpc.CallContext callContext)
+    internal static Metadata ResolveIncomingMetadata(CallContext callContext)
     {
         // Server request headers take precedence. A collection that exists but is empty falls
         // through to the next source instead of being returned.
