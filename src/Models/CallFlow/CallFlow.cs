@@ -165,7 +165,7 @@ public class CallFlow
     /// </summary>
     public CallCapabilities? Capabilities { get; set; }
 
-    #region Private Private Methods and Utility
+    #region Methods and Utility
 
     /// <summary>
     /// Uses ChildCalls?.Count so a deserialised flow whose list is null still renders, with an
@@ -216,7 +216,7 @@ public class FlowProgressEvent
     public string? Timestamp { get; set; }
     public string? SipResponseCode { get; set; }
 
-    #region Private Private Methods and Utility
+    #region Methods and Utility
 
     /// <summary>
     /// Leaves out SipResponseCode.
